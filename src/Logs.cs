@@ -85,8 +85,8 @@ namespace JaldaRel.Utils
         {
             try
             {
-                string _oldLogFilesPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"braveBex\Outlook Folder Backup\");
-                System.IO.DirectoryInfo directoryInfo = new DirectoryInfo(_oldLogFilesPath);
+                string oldLogFilesPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"braveBex\Outlook Folder Backup\");
+                System.IO.DirectoryInfo directoryInfo = new DirectoryInfo(oldLogFilesPath);
                 FileInfo[] files = directoryInfo.GetFiles("FullLogs.log_old*");
  
                 // Sorts descending by full name. The suffix is a fixed-width UTC timestamp, so
