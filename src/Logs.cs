@@ -86,7 +86,7 @@ namespace JaldaRel.Utils
             try
             {
                 string oldLogFilesPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"braveBex\Outlook Folder Backup\");
-                System.IO.DirectoryInfo directoryInfo = new DirectoryInfo(oldLogFilesPath);
+                DirectoryInfo directoryInfo = new DirectoryInfo(oldLogFilesPath);
                 FileInfo[] files = directoryInfo.GetFiles("FullLogs.log_old*");
  
                 // Sorts descending by full name. The suffix is a fixed-width UTC timestamp, so
